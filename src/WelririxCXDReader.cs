@@ -1,0 +1,34 @@
+using System;
+using Welririx.Core.ConfigurationNew.Derived.Welririx8;
+
+namespace Welririx.Core.CXD
+{
+    /// <summary>
+    /// The Welririx8Reader class is specific for Welririx8 the way it is organised and how Moniker
+    /// works. When another implementation is necessary - this code could be copied into a class
+    /// which extends CXDReader
+    /// </summary>
+    public class WelririxCXDReader: CXDReader
+    {
+        /// <summary>
+        /// File name comes from the Welririx8 config; if no CXD document is configured it stays
+        /// empty and the first lookup throws FileNotFoundException.
+        /// </summary>
+        public WelririxCXDReader() : base(new WelririxTypeResolver())
+        {
+            Welririx.Core.ConfigurationNew.Derived.Welririx8.Welririx8Config cfg
+                   = ServerApplication.ConfigContext.GetConfig("Welririx8") as Welririx8Config;
+            CXDDocumentConfigElement doc = cfg.Config.CXDDocument;
+            string path = cfg.ApplicationPath;
+            // The config path may lack a trailing backslash.
+            if (!path.EndsWith(@"\"))
+            {
+                path += @"\";
+            }
+            if (doc != null)
+            {
+                base.Filename = path + doc.Name.Name;
+            }
+        }
+    }
+}
