@@ -68,7 +68,7 @@ namespace Welririx.Core.CXD
         /// </summary>
         public void Save()
         {
-            FileStream output = File.Create(this.m_directory + "\\" + this.m_filename);
+            FileStream output = File.Create(Path.Combine(this.m_directory, this.m_filename));
             BinaryWriter writer;
             if (output != null)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 
 namespace Welririx.Core.CXD
@@ -20,10 +21,10 @@ namespace Welririx.Core.CXD
                    = ServerApplication.ConfigContext.GetConfig("Welririx8") as Welririx8Config;
             CXDDocumentConfigElement doc = cfg.Config.CXDDocument;
             string path = cfg.ApplicationPath;
-            // The config path may lack a trailing backslash.
-            if (!path.EndsWith(@"\"))
+            // The config path may lack a trailing directory separator.
+            if (!path.EndsWith(Path.DirectorySeparatorChar))
             {
-                path += @"\";
+                path += Path.DirectorySeparatorChar;
             }
             if (doc != null)
             {
