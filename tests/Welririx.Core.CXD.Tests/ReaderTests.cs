@@ -7,7 +7,8 @@ namespace Welririx.Core.CXD.Tests
 {
     public class ReaderTests
     {
-        private readonly CXDReader m_reader = new CXDReader(CompileTests.CompileToNewFolder(), new WelririxTypeResolver());
+        private static readonly string s_file = CompileTests.CompileToNewFolder();
+        private readonly CXDReader m_reader = new CXDReader(s_file, new WelririxTypeResolver());
 
         [Fact]
         public void LooksUpByNamesWithFoldedWhiteSpace()
