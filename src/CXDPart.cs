@@ -45,7 +45,7 @@ namespace Welririx.Core.CXD
                 this.m_directory = info.DirectoryName;
                 // Save(string) replaces this name, so it only matters when Save() is called
                 // directly.
-                this.m_filename = info.Name.Replace(".xml", ".cxd");
+                this.m_filename = info.Name.Replace(".xml", ".cxd", StringComparison.OrdinalIgnoreCase);
                 LoadXmlDoc(file);                
             }
             else
@@ -444,7 +444,7 @@ namespace Welririx.Core.CXD
 
         private void LoadXmlDoc(string file)
         {
-            XmlReader reader = XmlReader.Create(file);
+            using XmlReader reader = XmlReader.Create(file);
             if (reader != null)
             {
                 while (reader.Read())
@@ -478,7 +478,8 @@ namespace Welririx.Core.CXD
                                 }
                                 // Collapses runs of whitespace into one space so each description
                                 // is one line.
-                                desc = Regex.Replace(currDes, @"[\r\n\t\s]+", " ", RegexOptions.Multiline ).Replace("  "," ").Trim();
+                                if (currDes.Length > 0)
+                                    desc = Regex.Replace(currDes, @"[\r\n\t\s]+", " ", RegexOptions.Multiline ).Replace("  "," ").Trim();
                             }
                             AddToDataStructure(name, desc);
                         }

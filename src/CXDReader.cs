@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Text;
 using System.IO;
 using System.Reflection;
@@ -27,7 +28,7 @@ namespace Welririx.Core.CXD
         /// Static, so type offsets are shared by all readers in the process; it only stays valid if
         /// every reader opens the same file.
         /// </summary>
-        private static IDictionary<string, long> _tableLookup = new Dictionary<string, long>();
+        private static IDictionary<string, long> _tableLookup = new ConcurrentDictionary<string, long>();
         ITypeResolver _typeResolver;
 
         public CXDReader(string filename, ITypeResolver resolver)

@@ -66,6 +66,14 @@ namespace Welririx.Core.CXD.Tests
             part.Compile();
             part.Save("named.cxd");
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(cxd), "named.cxd")));
+
+            // An upper case extension is replaced too, so Save() does not write over the document.
+            string upper = Path.Combine(NewFolder(), "Docs.XML");
+            File.Copy(DocFile, upper);
+            part = new CXDPart();
+            part.Compile(upper);
+            part.Save();
+            Assert.True(File.Exists(Path.ChangeExtension(upper, ".cxd")));
         }
 
         [Fact]
