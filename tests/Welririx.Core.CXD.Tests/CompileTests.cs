@@ -21,9 +21,9 @@ namespace Welririx.Core.CXD.Tests
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         }
 
-        internal static string CompileToNewFolder()
+        internal static string CompileToNewFolder(string name = "docs.xml")
         {
-            string file = Path.Combine(NewFolder(), "docs.xml");
+            string file = Path.Combine(NewFolder(), name);
             File.Copy(DocFile, file);
             CXDPart part = new CXDPart();
             part.Compile(file);
@@ -68,12 +68,7 @@ namespace Welririx.Core.CXD.Tests
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(cxd), "named.cxd")));
 
             // An upper case extension is replaced too, so Save() does not write over the document.
-            string upper = Path.Combine(NewFolder(), "Docs.XML");
-            File.Copy(DocFile, upper);
-            part = new CXDPart();
-            part.Compile(upper);
-            part.Save();
-            Assert.True(File.Exists(Path.ChangeExtension(upper, ".cxd")));
+            Assert.True(File.Exists(CompileToNewFolder("Docs.XML")));
         }
 
         [Fact]
