@@ -284,7 +284,7 @@ namespace Welririx.Core.CXD
             string header = "CXD1000";
             bw.Write(header.ToCharArray()); //7 bytes
             bw.Write(m_family.Count); //4 bytes - # of Product Families
-            bw.Write(int.Parse("0")); //4 bytes - version
+            bw.Write(0); //4 bytes - version
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace Welririx.Core.CXD
         {
             if (str.Length > length)
             {
-                return str.Substring(0,40).ToCharArray();
+                return str.Substring(0, length).ToCharArray();
             }
             StringBuilder sb = new StringBuilder(str, length);
 
