@@ -84,15 +84,15 @@ namespace Welririx.Core.CXD
             if (string.IsNullOrEmpty(memberName))
                 memberName = "__TYPEDESC__";
             bool success = true;
-            string type2 = string.Format("{0}.{1}", @namespace, type);
+            string fullTypeName = string.Format("{0}.{1}", @namespace, type);
 
             try
             {
-                if (_tableLookup.ContainsKey(type2))
+                if (_tableLookup.ContainsKey(fullTypeName))
                 {
                     // A cached position points straight at the type's member node, skipping the
                     // table walk.
-                    m_reader.BaseStream.Seek(_tableLookup[type2], SeekOrigin.Begin);
+                    m_reader.BaseStream.Seek(_tableLookup[fullTypeName], SeekOrigin.Begin);
                 }
                 else
                 {
@@ -103,8 +103,8 @@ namespace Welririx.Core.CXD
                         // instance is not meant for parallel lookups.
                         lock( _tableLookup )
                         {
-                            if (!_tableLookup.ContainsKey(type2))
-                            _tableLookup.Add(type2, m_reader.BaseStream.Position);
+                            if (!_tableLookup.ContainsKey(fullTypeName))
+                            _tableLookup.Add(fullTypeName, m_reader.BaseStream.Position);
                         }
                     }
                 }
@@ -300,8 +300,8 @@ namespace Welririx.Core.CXD
                 // Lengths of 2000 or more are taken as a corrupt read and stop the scan.
                 if (numChars < 2000)
                 {
-                    char[] desc1 = m_reader.ReadChars(numChars);
-                    string itemDesc = new string(desc1).Trim();
+                    char[] descChars = m_reader.ReadChars(numChars);
+                    string itemDesc = new string(descChars).Trim();
                     if (itemName.Equals(item))
                     {
                         desc = itemDesc;
@@ -319,18 +319,18 @@ namespace Welririx.Core.CXD
 
         private int GetPosMethod(string type)
         {
-            //Read # of Methods in Method 4 bytes
-            int methods = m_reader.ReadInt32();
+            //Read # of types in the family 4 bytes
+            int types = m_reader.ReadInt32();
             type = MakeCorrectLength(type);
-            for (int i = 0; i < methods; i++)
+            for (int i = 0; i < types; i++)
             {
-                //Read Method type 40 bytes
-                char[] mtype = m_reader.ReadChars(40);
-                string methodType = new string(mtype).Trim();
+                //Read type 40 bytes
+                char[] typeChars = m_reader.ReadChars(40);
+                string typeName = new string(typeChars).Trim();
                 //Read offset to data - 4 bytes
                 int offset = m_reader.ReadInt32();
-                //Compare methodType to be found
-                if (methodType.Equals(type))
+                //Compare typeName to be found
+                if (typeName.Equals(type))
                 {
                     return offset;
                 }
@@ -350,15 +350,15 @@ namespace Welririx.Core.CXD
             fam = MakeCorrectLength(fam);
             for (int i = 0; i < entries; i++)
             {
-                //Read BO 40 bytes
-                char[] bo = m_reader.ReadChars(40);
-                string business = new string(bo).Trim();
+                //Read family 40 bytes
+                char[] famChars = m_reader.ReadChars(40);
+                string family = new string(famChars).Trim();
                 //Read offset to data - 4 bytes
                 int offset = m_reader.ReadInt32();
-                //Compare bussinessobject
-                if (business.Equals(fam))
+                //Compare family
+                if (family.Equals(fam))
                 {
-                    return offset; //offset to Method type in this type
+                    return offset; //offset to the type lookup of this family
                 }
             }
             return -1;
