@@ -231,9 +231,9 @@ namespace Welririx.Core.CXD
                     /* The offset from the end of all the product family business object data nodes*/
                     int offSetFromEnd = TopBODataLength - offSetFromStart;
                     /* The actual real offset taking into account the business object data nodes have been written to*/
-                    int offsetFromEnd = offSetFromEnd + lengthWritten;
+                    int actualOffset = offSetFromEnd + lengthWritten;
                     bw.Write(MakeCorrectLength(bo, 40)); //Write the Business Object String - 40 bytes long
-                    bw.Write(offsetFromEnd); //Write the offset to the methods and properties data node
+                    bw.Write(actualOffset); //Write the offset to the methods and properties data node
                     boOrder.Add(bo);
                     /*Just Get the length instead for now of written node. We will write node after we have finished writing 
                      * all the business object lookups*/
@@ -241,8 +241,8 @@ namespace Welririx.Core.CXD
                     
                     /*Debugging*/
                     Console.WriteLine("** Current Business Object is: '" + bo + "' Length Of Data Node is: '" + length.ToString() +
-                    "' Last OffsetFrom End: '" + lengthWritten + "' Next OffsetFrom End: '" + (lengthWritten + length) + " ' Offset: '" + offsetFromEnd + "' Current Position: '" + bw.BaseStream.Position + 
-                    "' Calculated Position: '|" + (offsetFromEnd + bw.BaseStream.Position).ToString() + "|' **");
+                    "' Last OffsetFrom End: '" + lengthWritten + "' Next OffsetFrom End: '" + (lengthWritten + length) + " ' Offset: '" + actualOffset + "' Current Position: '" + bw.BaseStream.Position + 
+                    "' Calculated Position: '|" + (actualOffset + bw.BaseStream.Position).ToString() + "|' **");
                     lengthWritten += length;
                 }
                 // Added after the loop so the marker is not itself counted or written as a type
