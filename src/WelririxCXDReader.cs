@@ -5,7 +5,7 @@ using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 namespace Welririx.Core.CXD
 {
     /// <summary>
-    /// The Welririx8Reader class is specific for Welririx8 the way it is organised and how Moniker
+    /// The WelririxCXDReader class is specific for Welririx8 the way it is organised and how Moniker
     /// works. When another implementation is necessary - this code could be copied into a class
     /// which extends CXDReader
     /// </summary>
@@ -17,7 +17,7 @@ namespace Welririx.Core.CXD
         /// </summary>
         public WelririxCXDReader() : base(new WelririxTypeResolver())
         {
-            Welririx.Core.ConfigurationNew.Derived.Welririx8.Welririx8Config cfg
+            Welririx8Config cfg
                    = ServerApplication.ConfigContext.GetConfig("Welririx8") as Welririx8Config;
             CXDDocumentConfigElement doc = cfg.Config.CXDDocument;
             string path = cfg.ApplicationPath;
